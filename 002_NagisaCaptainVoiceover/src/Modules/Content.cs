@@ -94,7 +94,7 @@ namespace NagisaCaptainVoiceover.Modules
 
             // The bank file must sit in the same folder as the plugin DLL; FileMode.Open throws if
             // it is missing.
-            using (var stream = new System.IO.FileStream(SoundBankDirectory + "\\NagisaCaptainSoundbank.bnk", System.IO.FileMode.Open))
+            using (var stream = new System.IO.FileStream(System.IO.Path.Combine(SoundBankDirectory, "NagisaCaptainSoundbank.bnk"), System.IO.FileMode.Open))
             {
                 byte[] array = new byte[stream.Length];
                 stream.Read(array, 0, array.Length);
