@@ -110,6 +110,17 @@ public class Host : IContentPackProvider
         return skins.gameObject;
     }
 
+    /// <summary>Spawns a Captain wearing the chosen skin and runs its first two frames: in the first
+    /// the body starts and puts on its skin, in the second what was added to it starts.</summary>
+    public static CharacterBody Spawn(string skinName)
+    {
+        var body = Object.Instantiate(BodyPrefab).GetComponent<CharacterBody>();
+        body.skinIndex = (uint)SkinIndex(BodyPrefab, skinName);
+        MonoBehaviour.RunFrame();
+        MonoBehaviour.RunFrame();
+        return body;
+    }
+
     public IEnumerator LoadStaticContentAsync(LoadStaticContentAsyncArgs args)
     {
         yield break;

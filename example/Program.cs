@@ -1,6 +1,7 @@
 using KirifujiCaptain;
 using RoR2;
 using UnityEngine;
+
 Host.Start();
 
 foreach (GameObject prefab in new[] { Host.BodyPrefab, Host.DisplayPrefab })
@@ -12,3 +13,18 @@ SkinDef skin = SkinCatalog.FindSkinsForBody(BodyCatalog.FindBodyIndex("CaptainBo
 Console.WriteLine($"{skin.nameToken} reads \"{Language.GetString(skin.nameToken)}\"");
 foreach (var info in skin.skinDefParams.rendererInfos.Where(i => i.defaultMaterial))
     Console.WriteLine($"{info.renderer.name} wears {info.defaultMaterial.name} with shader {info.defaultMaterial.shader.name}");
+
+Transform[] armature = Host.BodyPrefab.GetComponentInChildren<SkinnedMeshRenderer>().bones;
+Console.WriteLine($"The Captain renderer has {armature.Length} bones before the skin is worn");
+GameObject lobbyModel = Host.ShowInLobby("DefKirifujiCaptain");
+GameObject bodyModel = Host.Spawn("DefKirifujiCaptain").GetComponent<ModelLocator>().modelTransform.gameObject;
+foreach (GameObject model in new[] { lobbyModel, bodyModel })
+{
+    InsertBones[] spawned = model.GetComponentsInChildren<InsertBones>(true);
+    Transform[] bones = model.transform.Find("Captain").GetComponent<SkinnedMeshRenderer>().bones;
+    Console.WriteLine($"{model.transform.parent.name} wears the skin: spawned {string.Join(", ", spawned.Select(s => $"{s.name} on {s.transform.parent.name}"))}");
+    Console.WriteLine($"  the Captain renderer now has {bones.Length} bones");
+    foreach (InsertBones insert in spawned)
+        Console.WriteLine($"  after {insert.afterPath.Split('/').Last()} comes {bones[Array.IndexOf(bones, model.transform.Find(insert.afterPath)) + 1].name}");
+    Console.WriteLine($"  hairback has {model.GetComponentInChildren<DynamicBone>().m_Colliders.Count} collider(s)");
+}

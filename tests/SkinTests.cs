@@ -81,4 +81,26 @@ public class SkinTests
         Assert.All(infos.Take(2), info => Assert.Same(shader, info.defaultMaterial.shader));
         Assert.All(infos.Skip(2), info => Assert.Null(info.defaultMaterial));
     }
+
+    [Fact]
+    public void J6_WornSkinSpawnsItsAdditionsInLobbyAndInGame()
+    {
+        int armature = Host.BodyPrefab.GetComponentInChildren<SkinnedMeshRenderer>().bones.Length;
+        GameObject bodyModel = Host.Spawn("DefKirifujiCaptain").GetComponent<ModelLocator>().modelTransform.gameObject;
+        foreach (GameObject model in new[] { Host.ShowInLobby("DefKirifujiCaptain"), bodyModel })
+        {
+            InsertBones[] spawned = model.GetComponentsInChildren<InsertBones>(true);
+            Assert.Equal(new[] { "thigh.l", "thigh.r", "head", "chest" }, spawned.Select(s => s.transform.parent.name));
+            Assert.All(model.GetComponentsInChildren<SkinnedMeshRenderer>(true), renderer =>
+            {
+                Assert.Equal(armature + 218, renderer.bones.Length);
+                foreach (InsertBones insert in spawned)
+                    Assert.Equal(insert.newBones, renderer.bones.SkipWhile(bone => bone != model.transform.Find(insert.afterPath)).Skip(1).Take(insert.newBones.Count));
+            });
+            Assert.All(spawned, insert => Assert.Same(insert.transform, insert.newBones[0]));
+            Assert.Same(model.transform.Find("CaptainArmature/ROOT/base/stomach/chest/ChestAdditions").GetComponent<DynamicBoneCollider>(),
+                spawned[2].transform.Find("hairback").GetComponent<DynamicBone>().m_Colliders.Single());
+        }
+        Assert.Empty(Host.ShowInLobby("skinCaptainDefault").GetComponentsInChildren<InsertBones>(true));
+    }
 }
