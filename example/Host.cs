@@ -121,6 +121,10 @@ public class Host : IContentPackProvider
         return body;
     }
 
+    /// <summary>Changes a setting the way a player does, through its option in the menu.</summary>
+    public static void Set(string key, object value) =>
+        ModSettingsManager.options.Single(option => option.entry.Definition.Key == key).entry.BoxedValue = value;
+
     public IEnumerator LoadStaticContentAsync(LoadStaticContentAsyncArgs args)
     {
         yield break;

@@ -1,8 +1,13 @@
+using BaseVoiceoverLib;
 using KirifujiCaptain;
+using R2API;
+using RiskOfOptions;
 using RoR2;
+using RoR2.ContentManagement;
 using UnityEngine;
 
 Host.Start();
+Console.WriteLine("== The skin");
 
 foreach (GameObject prefab in new[] { Host.BodyPrefab, Host.DisplayPrefab })
 {
@@ -14,6 +19,8 @@ Console.WriteLine($"{skin.nameToken} reads \"{Language.GetString(skin.nameToken)
 foreach (var info in skin.skinDefParams.rendererInfos.Where(i => i.defaultMaterial))
     Console.WriteLine($"{info.renderer.name} wears {info.defaultMaterial.name} with shader {info.defaultMaterial.shader.name}");
 
+
+Console.WriteLine("== The skin worn");
 Transform[] armature = Host.BodyPrefab.GetComponentInChildren<SkinnedMeshRenderer>().bones;
 Console.WriteLine($"The Captain renderer has {armature.Length} bones before the skin is worn");
 GameObject lobbyModel = Host.ShowInLobby("DefKirifujiCaptain");
@@ -28,3 +35,21 @@ foreach (GameObject model in new[] { lobbyModel, bodyModel })
         Console.WriteLine($"  after {insert.afterPath.Split('/').Last()} comes {bones[Array.IndexOf(bones, model.transform.Find(insert.afterPath)) + 1].name}");
     Console.WriteLine($"  hairback has {model.GetComponentInChildren<DynamicBone>().m_Colliders.Count} collider(s)");
 }
+
+Console.WriteLine("== The voice lines");
+foreach (NetworkSoundEventDef sound in ContentManager.networkSoundEventDefs)
+    Console.WriteLine($"network sound {sound.eventName} has id {sound.akId}");
+Console.WriteLine($"sound banks added: {string.Join(", ", SoundAPI.SoundBanks.banks.Select(bank => $"{bank.Length} bytes"))}");
+Console.WriteLine($"options menu, icon {ModSettingsManager.icon.name}:");
+foreach (var option in ModSettingsManager.options)
+    Console.WriteLine($"  {option.GetType().Name} {option.entry.Definition.Key} = {option.entry.BoxedValue}");
+foreach (VoiceoverInfo info in VoiceoverInfo.registered)
+    Console.WriteLine($"voice registered: {info.type.Name} for {info.bodyName} wearing {info.skinDef.name}");
+Console.WriteLine("The skin is selected in the lobby:");
+Host.ShowInLobby("DefKirifujiCaptain");
+Host.Set("Enable Voicelines", false);
+Console.WriteLine($"Voice lines off: {ContentManager.networkSoundEventDefs.Count(sound => sound.akId == 0 && sound.eventName == "")} network sounds muted; the skin is selected in the lobby:");
+Host.ShowInLobby("DefKirifujiCaptain");
+Host.Set("Enable Voicelines", true);
+Console.WriteLine($"Voice lines on: {ContentManager.networkSoundEventDefs.Count(sound => sound.akId != 0)} network sounds have their ids; the skin is selected in the lobby:");
+Host.ShowInLobby("DefKirifujiCaptain");
