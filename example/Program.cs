@@ -1,5 +1,7 @@
 using BaseVoiceoverLib;
+using BepInEx.Configuration;
 using KirifujiCaptain;
+using NagisaCaptainVoiceover.Components;
 using R2API;
 using RiskOfOptions;
 using RoR2;
@@ -24,7 +26,8 @@ Console.WriteLine("== The skin worn");
 Transform[] armature = Host.BodyPrefab.GetComponentInChildren<SkinnedMeshRenderer>().bones;
 Console.WriteLine($"The Captain renderer has {armature.Length} bones before the skin is worn");
 GameObject lobbyModel = Host.ShowInLobby("DefKirifujiCaptain");
-GameObject bodyModel = Host.Spawn("DefKirifujiCaptain").GetComponent<ModelLocator>().modelTransform.gameObject;
+CharacterBody captain = Host.Spawn("DefKirifujiCaptain");
+GameObject bodyModel = captain.GetComponent<ModelLocator>().modelTransform.gameObject;
 foreach (GameObject model in new[] { lobbyModel, bodyModel })
 {
     InsertBones[] spawned = model.GetComponentsInChildren<InsertBones>(true);
@@ -53,3 +56,24 @@ Host.ShowInLobby("DefKirifujiCaptain");
 Host.Set("Enable Voicelines", true);
 Console.WriteLine($"Voice lines on: {ContentManager.networkSoundEventDefs.Count(sound => sound.akId != 0)} network sounds have their ids; the skin is selected in the lobby:");
 Host.ShowInLobby("DefKirifujiCaptain");
+
+Console.WriteLine("== In game");
+captain.name = "Captain wearing DefKirifujiCaptain";
+CharacterBody plainCaptain = Host.Spawn("skinCaptainDefault");
+plainCaptain.name = "Captain wearing skinCaptainDefault";
+foreach (CharacterBody body in new[] { captain, plainCaptain })
+    Console.WriteLine($"{body.name} has the voice component: {(bool)body.GetComponent<NagisaCaptainVoiceoverComponent>()}");
+Host.Set("Laugh", new KeyboardShortcut(KeyCode.F1));
+Host.Set("Peroro", new KeyboardShortcut(KeyCode.F2));
+Host.Set("Common Skill", new KeyboardShortcut(KeyCode.F3));
+Console.WriteLine("Keys bound to Laugh, Peroro and Common Skill are pressed:");
+foreach (KeyCode key in new[] { KeyCode.F1, KeyCode.F2, KeyCode.F3 }) Input.Press(key);
+MonoBehaviour.RunFrame();
+foreach (CharacterBody body in new[] { captain, plainCaptain })
+{
+    Console.WriteLine($"{body.name} uses its secondary, utility and special skills, then levels up:");
+    body.skillLocator.secondary.ExecuteIfReady();
+    body.skillLocator.utility.ExecuteIfReady();
+    body.skillLocator.special.ExecuteIfReady();
+    GlobalEventManager.OnCharacterLevelUp(body);
+}

@@ -97,4 +97,47 @@ public class VoiceTests
         }
         Assert.Equal(before, sounds.Select(sound => (sound.akId, sound.eventName)));
     }
+
+    /// <summary>The lines the body says when its Laugh key is pressed, it uses its secondary and
+    /// special skills and it levels up.</summary>
+    static string[] Speak(CharacterBody body)
+    {
+        body.name = "Nagisa";
+        Host.Set("Laugh", new KeyboardShortcut(KeyCode.F1));
+        string said = Game.Output(() =>
+        {
+            Input.Press(KeyCode.F1);
+            MonoBehaviour.RunFrame();
+            body.skillLocator.secondary.ExecuteIfReady();
+            body.skillLocator.special.ExecuteIfReady();
+            GlobalEventManager.OnCharacterLevelUp(body);
+        });
+        return said.Split('\n', StringSplitOptions.TrimEntries).Where(line => line.EndsWith(" on Nagisa")).ToArray();
+    }
+
+    [Fact]
+    public void J12_CaptainWearingTheSkinSpeaksOnKeyBindSkillAndLevelUp()
+    {
+        Assert.Null(Host.Spawn("skinCaptainDefault").GetComponent<NagisaCaptainVoiceoverComponent>());
+        Assert.Collection(Speak(Host.Spawn(Skin)),
+            line => Assert.Equal("sound Play_NagisaCaptain_Laugh on Nagisa", line),
+            line => Assert.Matches("^sound Play_NagisaCaptain_CommonSkill(_2)? on", line),
+            line => Assert.Matches("^sound Play_NagisaCaptain_Ex_[123] on", line),
+            line => Assert.Matches("^sound Play_NagisaCaptain_Ex_Lv_[123] on", line));
+    }
+
+    [Fact]
+    public void J12_NothingPlaysInGameWithVoiceLinesOff()
+    {
+        CharacterBody body = Host.Spawn(Skin);
+        Host.Set("Enable Voicelines", false);
+        try
+        {
+            Assert.Empty(Speak(body));
+        }
+        finally
+        {
+            Host.Set("Enable Voicelines", true);
+        }
+    }
 }
