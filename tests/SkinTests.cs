@@ -41,13 +41,14 @@ public class SkinTests
         Assert.All(skin.skinDefParams.rendererInfos, info => Assert.Same(skin.rootObject.transform, info.renderer.transform.parent));
     }
 
-    [Fact]
-    public void J3_MissingRendererIsReportedAndTheLobbyStillGetsItsSkin()
+    /// <summary>Runs the plug-in's builder again with the body model broken and gives what it
+    /// logs. The body gets no skin; the new lobby skin takes the old one's place, as the plug-in
+    /// now holds it.</summary>
+    static string BuildWithBrokenBody(Action breakBody, Action mendBody)
     {
         ModelSkinController body = Controller(Host.BodyPrefab), display = Controller(Host.DisplayPrefab);
         SkinDef[] bodySkins = body.skins, displaySkins = display.skins;
-        Transform hat = body.transform.Find("CaptainHat");
-        hat.name = "Missing";
+        breakBody();
         string log;
         try
         {
@@ -55,14 +56,30 @@ public class SkinTests
         }
         finally
         {
-            hat.name = "CaptainHat";
+            mendBody();
         }
-        Assert.Contains("Field causing issue: Renderer Infos, element: 2", log);
-        Assert.Contains("There is no renderer with the name \"CaptainHat\"", log);
         Assert.Same(bodySkins, body.skins);
         Assert.Equal(displaySkins.Length + 1, display.skins.Length);
-        // The new lobby skin takes the old one's place, as the plug-in now holds it.
         display.skins = displaySkins.SkipLast(1).Append(display.skins.Last()).ToArray();
+        return log;
+    }
+
+    [Fact]
+    public void J3_MissingRendererIsReportedAndTheLobbyStillGetsItsSkin()
+    {
+        Transform hat = Controller(Host.BodyPrefab).transform.Find("CaptainHat");
+        string log = BuildWithBrokenBody(() => hat.name = "Missing", () => hat.name = "CaptainHat");
+        Assert.Contains("Field causing issue: Renderer Infos, element: 2", log);
+        Assert.Contains("There is no renderer with the name \"CaptainHat\"", log);
+    }
+
+    [Fact]
+    public void J3_MissingSkinControllerIsReportedAndTheLobbyStillGetsItsSkin()
+    {
+        ModelLocator locator = Host.BodyPrefab.GetComponent<ModelLocator>();
+        Transform model = locator.modelTransform;
+        string log = BuildWithBrokenBody(() => locator.modelTransform = model.Find("CaptainArmature"), () => locator.modelTransform = model);
+        Assert.Contains("because it doesn't have \"ModelSkinController\" component", log);
     }
 
     [Fact]

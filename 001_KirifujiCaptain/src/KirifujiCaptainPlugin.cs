@@ -823,10 +823,9 @@ namespace KirifujiCaptain {
 				ModelLocator modelLoc = bodyPrefab.GetComponent<ModelLocator>();
 				if (!modelLoc) {
 					InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin to \"{bodyName}\" because it doesn't have \"ModelLocator\" component");
-					// This return, like the other early returns in this try, leaves the whole
-					// method, so the lobby skin is not added either. Only an exception lets
-					// execution reach the lobby block below.
-					return;
+					// This jump, like the other one in this try, skips the rest of the body skin; the
+					// lobby skin below is still added.
+					goto LobbySkin;
 				}
 				GameObject mdl = modelLoc.modelTransform.gameObject;
 
@@ -835,7 +834,7 @@ namespace KirifujiCaptain {
 				ModelSkinController skinController = mdl ? mdl.GetComponent<ModelSkinController>() : null;
 				if (!skinController) {
 					InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin to \"{bodyName}\" because it doesn't have \"ModelSkinController\" component");
-					return;
+					goto LobbySkin;
 				}
 
 				SkinDef skin = CreateCaptainBodyDefKirifujiCaptainSkin(mdl, skinController);
@@ -860,6 +859,7 @@ namespace KirifujiCaptain {
 				InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin to \"{bodyName}\"");
 				InstanceLogger.LogError(e);
 			}
+			LobbySkin:
 			// This block runs even if building the body skin threw, so the lobby can still get its
 			// skin when the in-game one failed.
 			try {
