@@ -99,7 +99,7 @@ public class Host : IContentPackProvider
         return model;
     }
 
-    public static int SkinIndex(GameObject prefab, string skinName) =>
+    static int SkinIndex(GameObject prefab, string skinName) =>
         Array.FindIndex(prefab.GetComponentInChildren<ModelSkinController>().skins, skin => skin.name == skinName);
 
     /// <summary>The lobby shows a copy of the display model wearing the chosen skin.</summary>

@@ -9,8 +9,8 @@ using RoR2.ContentManagement;
 using UnityEngine;
 
 Host.Start();
-Console.WriteLine("== The skin");
 
+Console.WriteLine("== The skin");
 foreach (GameObject prefab in new[] { Host.BodyPrefab, Host.DisplayPrefab })
 {
     var skins = prefab.GetComponentInChildren<ModelSkinController>().skins;
@@ -20,7 +20,6 @@ SkinDef skin = SkinCatalog.FindSkinsForBody(BodyCatalog.FindBodyIndex("CaptainBo
 Console.WriteLine($"{skin.nameToken} reads \"{Language.GetString(skin.nameToken)}\"");
 foreach (var info in skin.skinDefParams.rendererInfos.Where(i => i.defaultMaterial))
     Console.WriteLine($"{info.renderer.name} wears {info.defaultMaterial.name} with shader {info.defaultMaterial.shader.name}");
-
 
 Console.WriteLine("== The skin worn");
 Transform[] armature = Host.BodyPrefab.GetComponentInChildren<SkinnedMeshRenderer>().bones;

@@ -138,7 +138,6 @@ namespace UnityEngine
         public Vector3 localPosition;
         public Vector3 localEulerAngles;
         public Vector3 localScale = new Vector3(1f, 1f, 1f);
-        public int childCount => children.Count;
 
         public void SetParent(Transform newParent)
         {
@@ -241,8 +240,6 @@ namespace UnityEngine
             this.y = y;
             this.z = z;
         }
-
-        public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
     }
 
     public static class Debug
@@ -250,7 +247,7 @@ namespace UnityEngine
         public static void LogError(object message) => Console.WriteLine($"[Error:Unity] {message}");
     }
 
-    public enum KeyCode { None, F1, F2, F3, F4 }
+    public enum KeyCode { None, F1, F2, F3 }
 
     public static class Input
     {
