@@ -172,12 +172,11 @@ namespace NagisaCaptainVoiceover
         private void OnLoad()
         {
             SkinDef skinDef = null;
-            SkinDef[] array = SkinCatalog.FindSkinsForBody(BodyCatalog.FindBodyIndex("CaptainBody"));
-            foreach (SkinDef skinDef2 in array)
+            foreach (SkinDef skin in SkinCatalog.FindSkinsForBody(BodyCatalog.FindBodyIndex("CaptainBody")))
             {
-                if (skinDef2.name == "DefKirifujiCaptain")
+                if (skin.name == "DefKirifujiCaptain")
                 {
-                    skinDef = skinDef2;
+                    skinDef = skin;
                     break;
                 }
             }
