@@ -130,9 +130,9 @@ namespace NagisaCaptainVoiceover
             // Content. not useful, but needed to make NSE.
             new Modules.Content().Initialize();
 
-            using (var bankStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("NagisaCaptainVoiceover.nagisacaptainvoiceoverbundle"))
+            using (var bundleStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("NagisaCaptainVoiceover.nagisacaptainvoiceoverbundle"))
             {
-                assetBundle = AssetBundle.LoadFromStream(bankStream);
+                assetBundle = AssetBundle.LoadFromStream(bundleStream);
             }
 
             // load the soundbank
